@@ -729,11 +729,12 @@ namespace RalveBex.Controls
         }
 
         /// <summary>
-        /// Closes the menu when the menu itself reports that it lost focus.
+        /// Closes the menu when the menu itself reports that it lost focus, unless the focus went
+        /// to a click on this control, whose OnClick then toggles it.
         /// </summary>
         private void dropdownmenu_LostFocus()
         {
-            if (DropDown)
+            if (DropDown && !ClientRectangle.Contains(PointToClient(MousePosition)))
             {
                 HideDropDownMenu();
             }
