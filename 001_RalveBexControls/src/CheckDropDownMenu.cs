@@ -442,6 +442,10 @@ namespace RalveBex.Controls
             }
             this._items.Clear();
             this._items = temp;
+            // Shortcuts hold copies too, so they take the renumbered ones.
+            foreach (Shortcut shortcut in this._shortcuts)
+                for (int i = 0; i < shortcut.Items.Count; i++)
+                    shortcut.Items[i] = this.GetItem(shortcut.Items[i].Obj);
         }
         private bool IsInItemsList(object itemToSearch)
         {
