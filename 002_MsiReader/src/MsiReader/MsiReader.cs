@@ -21,16 +21,14 @@ namespace MsiReader
         {
             // The installer object is created late-bound from its ProgID, so Windows Installer
             // must be registered on the machine or construction fails.
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-            installer = (WindowsInstaller.Installer)Activator.CreateInstance(type);
+            installer = (WindowsInstaller.Installer)Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
         }
 
         public MsiReader(string MSIFilePath)
         {
             this.MsiFilePath = MSIFilePath;
  
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-            installer = (WindowsInstaller.Installer)Activator.CreateInstance(type);
+            installer = (WindowsInstaller.Installer)Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
         }
 
         public string MsiFilePath

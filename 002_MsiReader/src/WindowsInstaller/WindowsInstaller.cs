@@ -10,7 +10,6 @@ namespace WindowsInstaller {
     /// must match the automation object exactly.
     /// </summary>
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("000C1090-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     public interface Installer {
         
         /// <summary>
@@ -28,7 +27,7 @@ namespace WindowsInstaller {
         string ExtractPatchXMLData([In, MarshalAs(UnmanagedType.BStr)] string PatchPath);
     }
 
-    [ComImport, TypeIdentifier, Guid("000C109D-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, Guid("000C109D-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Database
     {
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -38,7 +37,6 @@ namespace WindowsInstaller {
     }
 
     [ComImport, Guid("000C109C-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     public interface View {
 
         [DispId(1)]
@@ -58,7 +56,7 @@ namespace WindowsInstaller {
         void Close();
     }
 
-    [TypeIdentifier, ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("000C1093-0000-0000-C000-000000000046")]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("000C1093-0000-0000-C000-000000000046")]
     public interface Record {
 
         /// <summary>
