@@ -67,10 +67,8 @@ namespace WindowsInstallerStub
 
         public WindowsInstaller.Record Fetch()
         {
-            // libmsi answers NULL after the last row, with an error that says so.
-            IntPtr record = LibMsi.libmsi_query_fetch(_query, out IntPtr error);
-            if (error != IntPtr.Zero)
-                LibMsi.g_error_free(error);
+            // libmsi answers NULL after the last row.
+            IntPtr record = LibMsi.Check(LibMsi.libmsi_query_fetch(_query, out IntPtr error), error);
             return record == IntPtr.Zero ? null : new Record(record);
         }
 
