@@ -154,12 +154,14 @@ namespace RalveBex.Controls
         // Adding a series of Items to the control
         internal bool AddItems(object[] itemsToAdd)
         {
-            // A null or empty array returns false. Layout runs once, after all items are added,
-            // instead of once per item.
+            // A null or empty array returns false, and null elements are skipped as AddItem
+            // rejects them. Layout runs once, after all items are added, instead of once per item.
             if (itemsToAdd != null && itemsToAdd.Length > 0)
             {
                 for (int index = 0; index < itemsToAdd.Length; index++)
                 {
+                    if (itemsToAdd[index] == null)
+                        continue;
                     InternalData item = new InternalData();
                     item.Index = this._items.Count;
                     item.ChkBox = new CheckBox();

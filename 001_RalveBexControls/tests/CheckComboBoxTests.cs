@@ -47,7 +47,7 @@ public class CheckComboBoxTests
         box.ItemsAdded += items => fired.Add(items);
 
         box.AddItem("Apple");
-        box.AddRange(new object[] { "Banana", "Cherry" });
+        box.AddRange(new object[] { "Banana", null, "Cherry" });
         box.AddItem(null);
         box.AddRange(new object[0]);
         box.AddRange(null);
