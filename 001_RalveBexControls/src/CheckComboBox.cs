@@ -368,15 +368,17 @@ namespace RalveBex.Controls
 				new Point(leftMargin + (triangleSize / 2), topMargin)
 			};
 
-            // The arrow points up while the menu is open. ForeColor must be a system color,
-            // because SystemBrushes.FromSystemColor rejects any other color.
-            if (DropDown)
+            // The arrow points up while the menu is open, drawn in ForeColor.
+            using (Brush foreBrush = new SolidBrush(ForeColor))
             {
-                pe.Graphics.FillPolygon(SystemBrushes.FromSystemColor(ForeColor), descUpPoints);
-            }
-            else
-            {
-                pe.Graphics.FillPolygon(SystemBrushes.FromSystemColor(ForeColor), descDownPoints);
+                if (DropDown)
+                {
+                    pe.Graphics.FillPolygon(foreBrush, descUpPoints);
+                }
+                else
+                {
+                    pe.Graphics.FillPolygon(foreBrush, descDownPoints);
+                }
             }
         }
         

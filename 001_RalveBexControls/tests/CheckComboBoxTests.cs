@@ -84,6 +84,7 @@ public class CheckComboBoxTests
         using (Form form = new Form())
         {
             CheckComboBox box = NewBox(form);
+            box.ForeColor = Color.Red;
             box.SelectItem(1, true);
             int changes = 0;
             box.SelectionChanged += () => changes++;
