@@ -28,6 +28,12 @@ namespace RalveBex.Controls
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                stateFont.Dispose();
+                toolTip.Dispose();
+                dropdownmenu.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -403,9 +409,9 @@ namespace RalveBex.Controls
             ControlState = State.Editing;
             Refresh();
 
-            // Snapshot of the selected indices when the menu opens. Every later
-            // UpdateSelectionState compares against it. Before the first opening it is empty, so
-            // any programmatic selection counts as a change.
+            // Snapshot of the selected indices when the menu opens. The next
+            // UpdateSelectionState compares against it and then replaces it. Before the first
+            // opening it is empty, so the first programmatic selection counts as a change.
             this._preSelect = dropdownmenu.SelectedIndex;
         }
 
@@ -446,12 +452,13 @@ namespace RalveBex.Controls
 
             this._postSelect = dropdownmenu.SelectedIndex;
 
-            // The snapshot is not replaced after raising, so a later call with the same differing
-            // selection raises the event again.
+            // The snapshot is replaced after the check, so the same selection raises the event
+            // only once.
             if (!this.SameSelection(this._preSelect, this._postSelect) && SelectionChanged != null)
             {
                 this.SelectionChanged();
             }
+            this._preSelect = this._postSelect;
         }
         
         /// <summary>
@@ -672,6 +679,7 @@ namespace RalveBex.Controls
         /// <param name="e">Evenement du control</param>
         protected override void OnParentChanged(EventArgs e)
         {
+            base.OnParentChanged(e);
             // Limits are recomputed for the new parent. This is skipped while disposing or when
             // the control is detached.
             if (!this.Disposing && this.Parent != null)

@@ -188,6 +188,7 @@ namespace RalveBex.Controls
                     if (item.Obj == itemToRemove)
                     {
                         this._items[index].ChkBox.CheckedChanged -= new EventHandler(ItemSelectionChange);
+                        this._items[index].ChkBox.Dispose();
                         // Any shortcut that lists this item is dropped along with it.
                         this.RemoveShortcut(this._items[index]);
                         this._items.Remove(this._items[index]);
@@ -206,6 +207,7 @@ namespace RalveBex.Controls
             if ((index >= 0) && (this._items.Count > 0) && (index < this._items.Count))
             {
                 this._items[index].ChkBox.CheckedChanged -= new EventHandler(ItemSelectionChange);
+                this._items[index].ChkBox.Dispose();
                 this.RemoveShortcut(this._items[index]);
                 this._items.Remove(this._items[index]);
                 this.ReIndexItems();
@@ -233,12 +235,18 @@ namespace RalveBex.Controls
         internal void ClearItems()
         {
             // Handlers are detached before clearing, so the discarded checkboxes no longer call
-            // back into this control.
+            // back into this control, and the checkboxes are disposed.
             foreach (InternalData item in this._items)
+            {
                 item.ChkBox.CheckedChanged -= new EventHandler(ItemSelectionChange);
+                item.ChkBox.Dispose();
+            }
             this._items.Clear();
             foreach (Shortcut item in this._shortcuts)
+            {
                 item.ChkBox.CheckedChanged -= new EventHandler(ShortcutSelectionChange);
+                item.ChkBox.Dispose();
+            }
             this._shortcuts.Clear();
             this.PrepareDrawing();
         }
@@ -479,7 +487,10 @@ namespace RalveBex.Controls
                     shortcuts.Add(shortcut);
             }
             foreach (Shortcut shortcut in shortcuts)
+            {
                 this._shortcuts.Remove(shortcut);
+                shortcut.ChkBox.Dispose();
+            }
         }
 
         // Public overrides
