@@ -231,11 +231,11 @@ namespace RalveBex.Controls
         {
             // The object is read before removal because the index no longer points to it
             // afterwards. If the index is out of range, o stays null.
-            List<Object> tmp = dropdownmenu.Items;
+            List<Object> items = dropdownmenu.Items;
             Object o = null;
-            if (index >= 0 && tmp.Count > 0 && index < tmp.Count)
+            if (index >= 0 && items.Count > 0 && index < items.Count)
             {
-                o = dropdownmenu.Items[index];
+                o = items[index];
             }
             
             if (dropdownmenu.RemoveItem(index))
@@ -464,22 +464,22 @@ namespace RalveBex.Controls
         /// <summary>
         /// Détermine si le contenu de la liste sélectionnée est identique à la précédente liste sélectionnée
         /// </summary>   
-        private Boolean SameSelection(List<int> _preSelect, List<int> _postSelect)
+        private Boolean SameSelection(List<int> preSelect, List<int> postSelect)
         {
             // Compared as sets: order is ignored, so [1, 2] and [2, 1] are the same selection.
-            if (_preSelect.Count == 0 && _postSelect.Count == 0)
+            if (preSelect.Count == 0 && postSelect.Count == 0)
             {
                 return true;
             }
 
-            if (_preSelect.Count != _postSelect.Count)
+            if (preSelect.Count != postSelect.Count)
             {
                 return false;
             }
 
-            foreach (Int32 index in _preSelect)
+            foreach (Int32 index in preSelect)
             {
-                if (!_postSelect.Contains(index))
+                if (!postSelect.Contains(index))
                 {
                     return false;
                 }
@@ -532,11 +532,11 @@ namespace RalveBex.Controls
                         foreach (CheckDropDownMenu.Shortcut selectedShortcut in dropdownmenu.SelectedShortcuts)
                         {
                             shortcutStrToDisplay += selectedShortcut.Name + delimiter;
-                            foreach (CheckDropDownMenu.InternalData checkBox in selectedShortcut.Items)
+                            foreach (CheckDropDownMenu.InternalData item in selectedShortcut.Items)
                             {
-                                if (!selectedObjectUsedByShortcuts.Contains(checkBox))
+                                if (!selectedObjectUsedByShortcuts.Contains(item))
                                 {
-                                    selectedObjectUsedByShortcuts.Add(checkBox);
+                                    selectedObjectUsedByShortcuts.Add(item);
                                 }
                             }
                         }
