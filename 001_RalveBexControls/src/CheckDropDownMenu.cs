@@ -330,7 +330,7 @@ namespace RalveBex.Controls
             // Everything is rebuilt from scratch on each call, so this runs after every change to
             // items or shortcuts.
             int spacing = 20, maxWidth = 10, intBoxheight = 10;
-            int width = 0, i = 0, yPos = 0, itab = 0, y = 0;
+            int width = 0, i = 0, itab = 0, y = 0;
             this._innerControl.Controls.Clear();
             foreach (Shortcut shortcut in this._shortcuts)
             {
@@ -528,7 +528,7 @@ namespace RalveBex.Controls
                 {
                     // Only shortcut boxes are wired to this handler, and AddShortcut passes the
                     // new shortcut's box, so a match is always found.
-                    if (shortcut.ChkBox == (CheckBox)sender)
+                    if (shortcut.ChkBox == sender)
                     {
                         currentShortcut = shortcut;
                         break;
